@@ -353,6 +353,18 @@ namespace SyroLio.Core.Pcl
     }
 
     /// <summary>
+    /// Taux de remplissage d'un bus
+    /// </summary>
+    public enum BusCapacityEnum
+    {
+        Free,
+        Medium,
+        Full,
+        Overload,
+        StopDrop,
+    }
+
+    /// <summary>
     /// Type d'entrée/sortie d'un arrêt GTFS
     /// </summary>
     public enum StopSituation 

@@ -46,7 +46,7 @@ namespace SyroLio.Embedded.Shared.Pcl
 
             // ReplaceExisting above gives an empty file, so writing does not leave stale trailing
             // bytes.
-            using (Stream outputStream = await file.OpenAsync(FileAccess.ReadAndWrite))
+            using (Stream outputStream = await file.OpenAsync(PCLStorage.FileAccess.ReadAndWrite))
             {
                 // Copies from the source's current position; a stream already partly read saves
                 // only the remainder.
