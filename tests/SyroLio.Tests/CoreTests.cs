@@ -44,6 +44,22 @@ namespace SyroLio.Tests
         }
 
         [Fact]
+        public void LoadingPoiJsonMergesRecordsOfOneNameKeepingTheFirstPosition()
+        {
+            var stops = new BusStops();
+            stops.Load("[{\"ShortName\":\"GAR1\",\"Name\":\"GARE\",\"X\":6.63,\"Y\":46.51}," +
+                       "{\"ShortName\":\"CHE\",\"Name\":\"Chêne\",\"X\":6.64,\"Y\":46.52}," +
+                       "{\"ShortName\":\"GAR2\",\"Name\":\"Gare\",\"X\":6.65,\"Y\":46.53}]");
+
+            Assert.Equal(2, stops.StopList.Count);
+            BusStop gare = stops.GetBusStopByShortName("GAR2");
+            Assert.Equal(new[] { "GAR1", "GAR2" }, gare.ShortNames);
+            Assert.Equal((6.63, 46.51), (gare.X, gare.Y));
+            Assert.Same(gare, stops.GetBusStopByName("gare"));
+            Assert.Equal("Chêne", stops.GetBusStopByShortName("CHE").Name);
+        }
+
+        [Fact]
         public void DistancesAreShownInMetresOrKilometresAndStopsWithoutPositionSortLast()
         {
             var culture = CultureInfo.CurrentCulture;

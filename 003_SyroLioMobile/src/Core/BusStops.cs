@@ -43,6 +43,10 @@ namespace SyroLio.Mobile.Core
         
         public void Load(Stream input)
         {
+            using (var reader = new StreamReader(input))
+            {
+                Load(JsonConvert.DeserializeObject<List<BusStopSerialisableArg>>(reader.ReadToEnd()));
+            }
         }
 
         public BusStop GetBusStopByName(string name)
@@ -112,14 +116,12 @@ namespace SyroLio.Mobile.Core
 
         private static Stream GenerateStreamFromString(string s)
         {
-            using (MemoryStream stream = new MemoryStream())
-            using (StreamWriter writer = new StreamWriter(stream, System.Text.Encoding.UTF8))
-            {
-                writer.Write(s);
-                writer.Flush();
-                stream.Position = 0;
-                return stream;
-            }
+            MemoryStream stream = new MemoryStream();
+            StreamWriter writer = new StreamWriter(stream, System.Text.Encoding.UTF8);
+            writer.Write(s);
+            writer.Flush();
+            stream.Position = 0;
+            return stream;
         }
 
         private static BusStops _instance;

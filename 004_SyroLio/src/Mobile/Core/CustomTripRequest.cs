@@ -3,6 +3,8 @@ using SyroLio.Mobile.Customs.Interface;
 using SyroLio.Mobile.Customs.Implementation;
 using SyroLio.Mobile.Core;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SyroLio.Mobile.Core.CustomTripRequest))]
+
 namespace SyroLio.Mobile.Core
 {
     /// <summary>

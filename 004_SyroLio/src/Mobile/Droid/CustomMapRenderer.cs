@@ -19,6 +19,9 @@ using Xamarin.Forms.Platform.Android;
 using App = Android.App.Application;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomMap), typeof(SyroLio.Mobile.Droid.CustomMapRenderer))]
+[assembly: Xamarin.Forms.Dependency(typeof(SyroLio.Mobile.Droid.CustomMapRenderer))]
+
 namespace SyroLio.Mobile.Droid
 {
     public class CustomMapRenderer : MapRenderer, GoogleMap.IInfoWindowAdapter, IOnMapReadyCallback, ICustomMap

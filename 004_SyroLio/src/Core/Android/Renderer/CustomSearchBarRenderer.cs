@@ -2,6 +2,8 @@ using SyroLio.Core.Android.Renderer;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SyroLio.Mobile.Customs.Implementation.CustomSearchBar), typeof(CustomSearchBarRenderer))]
+
 namespace SyroLio.Core.Android.Renderer
 {
     /// <summary>
