@@ -71,14 +71,13 @@ namespace SyroLio.Embedded.Shared.Pcl
 
 
         /// <summary>
-        /// A failed request passes null to the deserializer, which yields default(T): zero for the
-        /// version, null for lists and strings.
+        /// A failed request yields default(T): zero for the version, null for lists and strings.
         /// </summary>
         private static async Task<T> GetWebServiceAs<T>(string url)
         {
             string json = await GetWebServiceAsJson(url);
 
-            return JsonConvert.DeserializeObject<T>(json);
+            return json == null ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }
         /// <summary>
         /// Returns null on any non-success status, so callers deserializing this get null or

@@ -1,0 +1,9 @@
+namespace Device
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+        }
+    }
+}
