@@ -21,8 +21,11 @@ namespace Device
         public static Position? OpenPin { get; private set; }
         public static Position? Bus { get; private set; }
 
+        /// <summary>Attached once a map, as the Android renderer is to its element.</summary>
         public static void Attach(CustomMap map)
         {
+            if (map == Map)
+                return;
             Map = map;
             Favorites.Clear();
             foreach (CustomPin pin in map.CustomPins ?? new List<CustomPin>())

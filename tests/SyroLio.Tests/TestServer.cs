@@ -7,7 +7,7 @@ using System.Net.Sockets;
 namespace SyroLio.Tests
 {
     /// <summary>
-    /// A TransitServer on free ports over a data folder of its own: the city Testville, where lines 7
+    /// A TransitServer on free ports over a data folder of its own: the city Selrirex, where lines 7
     /// (tracked) and 8 (untracked) leave stop A every minute of every day, and line 9 serves stop E
     /// on every day but today.
     /// </summary>
@@ -18,12 +18,13 @@ namespace SyroLio.Tests
         public TestServer()
         {
             Data = Path.Combine(Path.GetTempPath(), "syrolio-data-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(Data, "Testville", "pictos"));
-            File.WriteAllBytes(Path.Combine(Data, "Testville", "pictos", "L7.png"), new byte[] { 137, 80, 78, 71 });
+            Directory.CreateDirectory(Path.Combine(Data, "Selrirex", "pictos"));
+            foreach (string line in new[] { "7", "8", "9" })
+                File.WriteAllBytes(Path.Combine(Data, "Selrirex", "pictos", "L" + line + ".png"), new byte[] { 137, 80, 78, 71 });
             int today = (int)DateTime.Today.DayOfWeek == 0 ? 7 : (int)DateTime.Today.DayOfWeek;
             string notToday = string.Concat("1234567".Where(d => d - '0' != today));
-            File.WriteAllText(Path.Combine(Data, "Testville", "city.json"), @"{ ""Name"": ""Testville"", ""Version"": 5,
-  ""Stops"": [ { ""ShortName"": ""A"", ""Name"": ""Alpha"", ""X"": 6.60, ""Y"": 46.50 }, { ""ShortName"": ""B"", ""Name"": ""Beta"", ""X"": 6.61, ""Y"": 46.50 },
+            File.WriteAllText(Path.Combine(Data, "Selrirex", "city.json"), @"{ ""Name"": ""Selrirex"", ""Version"": 5,
+  ""Stops"": [ { ""ShortName"": ""A"", ""Name"": ""Alpha"", ""X"": 6.60, ""Y"": 46.50 }, { ""ShortName"": ""B"", ""Name"": ""Bêta"", ""X"": 6.61, ""Y"": 46.50 },
     { ""ShortName"": ""C"", ""Name"": ""Gamma"", ""X"": 6.62, ""Y"": 46.51 }, { ""ShortName"": ""D"", ""Name"": ""Delta"", ""X"": 6.63, ""Y"": 46.52 },
     { ""ShortName"": ""E"", ""Name"": ""Epsilon"", ""X"": 6.64, ""Y"": 46.52 } ],
   ""Lines"": [

@@ -27,21 +27,21 @@ namespace SyroLio.Tests
         [Fact]
         public async Task DataManagerReadsTheDataWebServiceAndFailedRequestsGiveZeroOrNull()
         {
-            Assert.Equal(5, await DataManager.GetVersionAsync("Testville"));
-            var stops = JsonConvert.DeserializeObject<List<BusStops.BusStopSerialisableArg>>(await DataManager.GetPoiAsJsonAsync("Testville"));
+            Assert.Equal(5, await DataManager.GetVersionAsync("Selrirex"));
+            var stops = JsonConvert.DeserializeObject<List<BusStops.BusStopSerialisableArg>>(await DataManager.GetPoiAsJsonAsync("Selrirex"));
             Assert.Equal(new[] { "A", "B", "C", "D", "E" }, stops.Select(s => s.ShortName));
             Assert.Equal((6.61, 46.50), (stops[1].X, stops[1].Y));
-            Assert.Equal(new[] { "L7.png", "L8.png", "L9.png" }, await DataManager.GetPictoList("Testville"));
+            Assert.Equal(new[] { "L7.png", "L8.png", "L9.png" }, await DataManager.GetPictoList("Selrirex"));
             var picto = new MemoryStream();
-            (await DataManager.GetPictoLine("Testville", "L7.png")).CopyTo(picto);
+            (await DataManager.GetPictoLine("Selrirex", "L7.png")).CopyTo(picto);
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, picto.ToArray());
-            Assert.Equal(new[] { Tuple.Create("Testville", "Testville") }, await DataManager.GetFleetCitiesAsync());
-            Assert.Equal($"127.0.0.1:{_server.TcpPort}", await DataManager.GetConnectionInfo("Testville"));
+            Assert.Equal(new[] { Tuple.Create("Selrirex", "Selrirex") }, await DataManager.GetFleetCitiesAsync());
+            Assert.Equal($"127.0.0.1:{_server.TcpPort}", await DataManager.GetConnectionInfo("Selrirex"));
 
             Assert.Equal(0, await DataManager.GetVersionAsync("Nowhere"));
             Assert.Null(await DataManager.GetPoiAsJsonAsync("Nowhere"));
             Assert.Null(await DataManager.GetPictoList("Nowhere"));
-            Assert.Null(await DataManager.GetPictoLine("Testville", "L8.png"));
+            Assert.Null(await DataManager.GetPictoLine("Selrirex", "L10.png"));
         }
 
         [Fact]
