@@ -26,6 +26,21 @@ namespace SyroLio.Tests
 
         static bool OnMap(string screen) => screen.StartsWith("== MainPage");
 
+        static string FollowTheFirstBus(DeviceSession device, string pin)
+        {
+            device.Until(OnMap);
+            device.Do("pin " + pin);
+            device.Until(s => s.Contains("itemListView2 list:"));
+            device.Do("select itemListView2 0");
+            return device.Until(s => s.Contains("bus marker at"));
+        }
+
+        static string OpenSearch(DeviceSession device)
+        {
+            device.Do("focus searchBar");
+            return device.Until(s => s.StartsWith("== SmartList"));
+        }
+
         [Fact]
         public void StartUpDownloadsANewerVersionOnceAndShowsAPinAStop()
         {
@@ -93,11 +108,7 @@ namespace SyroLio.Tests
         {
             using (var device = Start())
             {
-                device.Until(OnMap);
-                device.Do("pin B");
-                device.Until(s => s.Contains("itemListView2 list:"));
-                device.Do("select itemListView2 0");
-                string screen = device.Until(s => s.Contains("bus marker at"));
+                string screen = FollowTheFirstBus(device, "B");
                 var bus = Regex.Match(screen, @"bus marker at (\d+\.\d+), (\d+\.\d+)");
                 // The first bus at Bêta left Alpha ten minutes before, and goes on to Gamma.
                 Assert.InRange(double.Parse(bus.Groups[1].Value), 46.50, 46.51);
@@ -117,8 +128,7 @@ namespace SyroLio.Tests
                 device.Until(OnMap);
                 device.Do("pin E");
                 device.Do("gps 46.5001 6.6001");
-                device.Do("focus searchBar");
-                string screen = device.Until(s => s.StartsWith("== SmartList"));
+                string screen = OpenSearch(device);
                 Assert.Matches(@"closeList list: 3 rows\n  \[0\] Alpha \| \d+ m \| star: FavoriteNO.png\n  \[1\] Bêta \|[^\n]+\n  \[2\] Gamma \|", screen.Replace("\r", ""));
                 Assert.Contains("recentList list: 1 rows\n  [0] Epsilon", screen.Replace("\r", ""));
 
@@ -141,8 +151,7 @@ namespace SyroLio.Tests
             using (var device = Start())
             {
                 device.Until(OnMap);
-                device.Do("focus searchBar");
-                device.Until(s => s.StartsWith("== SmartList"));
+                OpenSearch(device);
                 device.Do("tap closeList.star 0");
                 Assert.Contains("favoriteList list: 1 rows\n  [0] Alpha | N/A | star: Favorite.png", device.Do("screen").Replace("\r", ""));
                 device.Do("back");
@@ -151,8 +160,7 @@ namespace SyroLio.Tests
             using (var device = Start())
             {
                 Assert.Contains("pin Alpha (A) favourite", device.Until(OnMap));
-                device.Do("focus searchBar");
-                device.Until(s => s.StartsWith("== SmartList"));
+                OpenSearch(device);
                 device.Do("tap favoriteList.star 0");
                 Assert.DoesNotContain("favoriteList", device.Do("screen"));
             }
@@ -175,11 +183,7 @@ namespace SyroLio.Tests
         {
             using (var device = Start())
             {
-                device.Until(OnMap);
-                device.Do("pin B");
-                device.Until(s => s.Contains("itemListView2 list:"));
-                device.Do("select itemListView2 0");
-                string before = Regex.Match(device.Until(s => s.Contains("bus marker at")), "bus marker at .*").Value;
+                string before = Regex.Match(FollowTheFirstBus(device, "B"), "bus marker at .*").Value;
 
                 device.Do("sleep");
                 string screen = device.Do("screen");
