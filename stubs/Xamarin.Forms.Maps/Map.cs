@@ -74,7 +74,6 @@ namespace Xamarin.Forms.Maps
         }
 
         public double Meters { get; }
-        public double Miles => Meters / MetersPerMile;
 
         public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
     }

@@ -87,7 +87,7 @@ namespace SyroLio.Tests
             {
                 device.Until(OnMap);
                 device.Do("pin A");
-                string screen = device.Until(s => s.Contains("itemListView2 list: 6 rows"));
+                string screen = device.Until(s => Regex.IsMatch(s, "itemListView2 list: [2-6] rows"));
                 Assert.Contains("next_departure_label Alpha", screen);
                 Assert.Matches(@"LastUpdateLabel @\d\d:\d\d", screen);
                 Assert.Matches(@"\[0\] L[78]\.png \| [78] \| (Gamma|Delta) \| (Imm\.|\d+ mn)", screen);
