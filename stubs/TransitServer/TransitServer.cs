@@ -233,7 +233,10 @@ namespace TransitServer
             return reply;
         }
 
-        /// <summary>Where the bus is now, between the two stops of its trip; null when it is not running.</summary>
+        /// <summary>
+        /// Where the bus is now: at its line's first stop before its trip starts, then between the two
+        /// stops of its trip; null once the trip has ended.
+        /// </summary>
         evBusPos_v1 BusPosition(int busId, DateTime now)
         {
             foreach (Timetable line in AllLines().Where(l => l.Tracked))
@@ -244,6 +247,9 @@ namespace TransitServer
                 foreach (DateTime day in ServiceDays(line, now))
                 {
                     DateTime start = line.Departure(day, trip);
+                    StopRecord first = line.City.Find(line.Stops[0].ShortName);
+                    if (now < start.AddMinutes(line.Stops[0].Minutes))
+                        return new evBusPos_v1(busId, first.X, first.Y);
                     for (int i = 0; i + 1 < line.Stops.Count; i++)
                     {
                         DateTime from = start.AddMinutes(line.Stops[i].Minutes), to = start.AddMinutes(line.Stops[i + 1].Minutes);
