@@ -247,9 +247,11 @@ namespace TransitServer
                 foreach (DateTime day in ServiceDays(line, now))
                 {
                     DateTime start = line.Departure(day, trip);
-                    StopRecord first = line.City.Find(line.Stops[0].ShortName);
                     if (now < start.AddMinutes(line.Stops[0].Minutes))
+                    {
+                        StopRecord first = line.City.Find(line.Stops[0].ShortName);
                         return new evBusPos_v1(busId, first.X, first.Y);
+                    }
                     for (int i = 0; i + 1 < line.Stops.Count; i++)
                     {
                         DateTime from = start.AddMinutes(line.Stops[i].Minutes), to = start.AddMinutes(line.Stops[i + 1].Minutes);
