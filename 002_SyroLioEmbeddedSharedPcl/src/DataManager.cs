@@ -86,14 +86,15 @@ namespace SyroLio.Embedded.Shared.Pcl
         private static async Task<string> GetWebServiceAsJson(string url)
         {
             var uri = new Uri(url);
-            var resultat = await HttpClient.GetAsync(uri);
-
-            if (resultat.IsSuccessStatusCode)
+            using (var resultat = await HttpClient.GetAsync(uri))
             {
-                string content = await resultat.Content.ReadAsStringAsync();
-                return content;
+                if (resultat.IsSuccessStatusCode)
+                {
+                    string content = await resultat.Content.ReadAsStringAsync();
+                    return content;
+                }
+                return null;
             }
-            return null;
         }
 
 
@@ -110,6 +111,7 @@ namespace SyroLio.Embedded.Shared.Pcl
                 // request failed.
                 return await resultat.Content.ReadAsStreamAsync();
             }
+            resultat.Dispose();
             return null;
         }
 
