@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using SyroLio.Core.Pcl;
 using SyroLio.Mobile.Core;
 using SyroLio.Mobile.Core.Events;
+using SyroLio.Mobile.Customs.Implementation;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -118,6 +122,36 @@ namespace SyroLio.Tests
             Assert.True(received.LastTrips);
             Assert.False(received.NoTripsToday);
             Assert.Throws<ApplicationException>(() => cEH.Deserialize(typeof(evBusPos_v1), "<nope"));
+
+        }
+
+        [Fact]
+        public void ATimerStoppedAndStartedAgainWithinItsIntervalKeepsOneLoop()
+        {
+            var platform = DispatchProxy.Create<IPlatformServices, TimerLoops>();
+            Xamarin.Forms.Device.PlatformServices = platform;
+            int ticks = 0;
+            var timer = new CustomTimer();
+            timer.InitTimer(() => true, () => ++ticks > 0);
+            timer.StopTimer();
+            timer.StartTimer();
+
+            var loops = ((TimerLoops)(object)platform).Loops;
+            Assert.False(loops[0]());
+            Assert.True(loops[1]());
+            Assert.Equal(1, ticks);
+        }
+
+        /// <summary>Keeps the loops that Device.StartTimer is given, for the test to tick.</summary>
+        public class TimerLoops : DispatchProxy
+        {
+            public readonly List<Func<bool>> Loops = new List<Func<bool>>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                Loops.Add((Func<bool>)args[1]);
+                return null;
+            }
         }
     }
 }

@@ -21,6 +21,12 @@ namespace SyroLio.Mobile.Customs.Implementation
         /// </summary>
         int _count = 1;
 
+        /// <summary>
+        /// Counts the starts, so a loop stopped and started again within one interval ends
+        /// instead of running beside the new one.
+        /// </summary>
+        int _starts;
+
         public void InitTimer(Func<bool> callback1, Func<bool> callback2)
         {
             Callback1 = callback1;
@@ -34,8 +40,13 @@ namespace SyroLio.Mobile.Customs.Implementation
             {
                 Loop = true;
                 IsTimerEnabled = true;
+                int start = ++_starts;
                 Device.StartTimer(TimeSpan.FromSeconds(20), () =>
                 {
+                    // A loop from before the latest start ends without running the callbacks.
+                    if (start != _starts)
+                        return false;
+
                     _count++;
                     if (_count == 3)
                     {
