@@ -123,6 +123,10 @@ namespace SyroLio.Tests
             Assert.False(received.NoTripsToday);
             Assert.Throws<ApplicationException>(() => cEH.Deserialize(typeof(evBusPos_v1), "<nope"));
 
+            var withoutTts = new evNextTripList_LTN_v1();
+            withoutTts.AddPassage("12", "Gare", null, at);
+            var receivedWithoutTts = (evNextTripList_LTN_v1)cEH.Deserialize(typeof(evNextTripList_LTN_v1), withoutTts.Serialize());
+            Assert.Equal(new string[] { null }, receivedWithoutTts.DestinationTTS);
         }
 
         [Fact]

@@ -28,6 +28,11 @@ namespace SyroLio.Mobile.Core
         static private string _Xml = "";
 
         /// <summary>
+        /// Keeps the bytes of a character split between two reads until the rest arrives.
+        /// </summary>
+        static private readonly Decoder _Utf8 = Encoding.UTF8.GetDecoder();
+
+        /// <summary>
         /// Setting true connects if needed and setting false disconnects, so the setter also drives
         /// the socket.
         /// </summary>
@@ -124,7 +129,9 @@ namespace SyroLio.Mobile.Core
 
                 if (_ClientSocket != null)
                 {
-                    _ClientSocket.Shutdown(SocketShutdown.Both);
+                    // A socket whose connect failed cannot be shut down, but is still closed.
+                    if (_ClientSocket.Connected)
+                        _ClientSocket.Shutdown(SocketShutdown.Both);
                     _ClientSocket.Close();
                     _ClientSocket = null;
                 }
@@ -176,7 +183,8 @@ namespace SyroLio.Mobile.Core
                         {
                             byte[] receiveBytes = new byte[_ClientSocket.Available];
                             int nbByte = _ClientSocket.Receive(receiveBytes, receiveBytes.Length, 0);
-                            _Xml += Encoding.UTF8.GetString(receiveBytes, 0, nbByte);
+                            char[] receiveChars = new char[_Utf8.GetCharCount(receiveBytes, 0, nbByte)];
+                            _Xml += new string(receiveChars, 0, _Utf8.GetChars(receiveBytes, 0, nbByte, receiveChars, 0));
 
                             int iPos;
                             int iNbByte;

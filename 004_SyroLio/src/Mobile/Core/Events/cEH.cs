@@ -32,8 +32,9 @@ namespace SyroLio.Mobile.Core.Events
                 memoryStream = (MemoryStream)xmlTextWriter.BaseStream;
                 sCR = Encoding.UTF8.GetString(memoryStream.ToArray(), 0, (int)memoryStream.Length);
                 // The default xsi and xsd namespace declarations are removed to keep messages
-                // short.
-                sCR = sCR.Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "");
+                // short; the xsi one stays when an attribute such as xsi:nil uses it.
+                if (!sCR.Contains("xsi:"))
+                    sCR = sCR.Replace("xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"", "");
                 sCR = sCR.Replace("xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"", "");
                 // Collapses the spaces left by the removals, so "a  b" becomes "a b", including
                 // inside text values.
